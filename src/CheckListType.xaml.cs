@@ -55,9 +55,9 @@ namespace Inventory
 
                 switch(ListType)
                 {
-                    case ListTypes.BookList:
-                    case ListTypes.BookList_OneLevel:
-                    case ListTypes.BookList_TwoLevel:
+                    case ListTypes.FullList:
+                    case ListTypes.SearchList:
+                    case ListTypes.OrderList:
                         LoadBooksList(list);
                         break;
                     case ListTypes.PlacesList:

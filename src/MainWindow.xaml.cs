@@ -542,7 +542,7 @@ namespace Inventory
 					StopInventory(true);
 					break;
 				case ReaderState.Read:
-					var q = new QuestDialog(title: "Подтвердите действие", message: "Остановить чтение меток?");
+					var q = new QuestDialog(caption: "Подтвердите действие", message: "Остановить чтение меток?");
 					mainSplash.Visibility = Visibility.Visible;
 					// The dimming layer covers the window while the modal question is open.
 					if (q.ShowDialog().Value)
