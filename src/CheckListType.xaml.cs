@@ -65,8 +65,8 @@ namespace Inventory
                         break;
                 }
             }
-            // Set even when the file dialog is cancelled, so a caller sees true with empty lists.
-            DialogResult = true;
+            // A cancelled file dialog closes this one with false, so the caller keeps its lists.
+            DialogResult = res;
         }
 
         void LoadBookPlaces(List<string> places)

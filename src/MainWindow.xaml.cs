@@ -13,6 +13,7 @@ using System.Reflection;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
@@ -222,6 +223,8 @@ namespace Inventory
 				{
 					ReadedTags.Clear();
 				}
+
+				RefreshRowStyles(TagsToFind, TagsToOrder);
 
 				if (tagsToFind.Any())
 				{
@@ -489,6 +492,7 @@ namespace Inventory
 			{
 				storage.SetTagNameByTag(el, false);
 				UnknownTagsCount = ReadedTags.Count(x => x.RealName.Equals("Неизвестная книга"));
+				RefreshRowStyles(ReadedTags, TagsToFind, TagsToOrder);
 			}));
 		}
 
@@ -902,6 +906,19 @@ namespace Inventory
 		{
 			// A cleared selection is stored as an empty string.
 			App.CurrentPlace = (string)cbKeepingPlaces.SelectedItem ?? "";
+			RefreshRowStyles(ReadedTags, TagsToFind, TagsToOrder);
+		}
+
+		/// <summary>
+		/// Row style selectors choose only when a row is made, so the rows are made again where
+		/// what they read changes.
+		/// </summary>
+		private void RefreshRowStyles(params IEnumerable<TagInfo>[] lists)
+		{
+			foreach (var list in lists)
+			{
+				CollectionViewSource.GetDefaultView(list).Refresh();
+			}
 		}
 
 		private void LoadSnDms()
