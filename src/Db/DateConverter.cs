@@ -6,11 +6,11 @@ namespace Inventory.Db
     static class DateConverter
     {
         /// <summary>
-        /// Uses 12-hour "hh" with four spaces between date and time.
+        /// SIP2 date YYYYMMDDZZZZHHMMSS: a 24-hour HH, with four spaces between date and time.
         /// </summary>
         public static string DateToSipFormat(DateTime date)
         {
-            return date.ToString("yyyyMMdd    hhmmss");
+            return date.ToString("yyyyMMdd    HHmmss");
         }
     }
 }

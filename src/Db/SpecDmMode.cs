@@ -23,7 +23,7 @@ namespace Inventory.Db
             switch (coding)
             {
                 case 1:
-                    return Convert.ToInt32(String.Join("", idArray.Select(x => Convert.ToString(x, 16))), 16).ToString();
+                    return Convert.ToInt32(String.Join("", idArray.Select(x => x.ToString("x2"))), 16).ToString();
                 case 2:
                     return String.Join("", idArray.Select(x => x.ToString("00")));
                 case 3:
