@@ -57,9 +57,9 @@ namespace Inventory.Db.ThreadWorker
                             //Определяем тип кода
                             var typeCode = Convert.ToByte(HexToString(dmData.Substring(0, 2))[0]) >> 4; //hex to char
                             //Определяем позицию кода в комплексе
-                            var codePosition = int.Parse(dmData.Substring(2, 2), System.Globalization.NumberStyles.HexNumber);
+                            var codePosition = int.Parse(dmData.Substring(4, 2), System.Globalization.NumberStyles.HexNumber);
                             //Численность комплекта из ДМ
-                            var complexCount = int.Parse(dmData.Substring(4, 2), System.Globalization.NumberStyles.HexNumber);
+                            var complexCount = int.Parse(dmData.Substring(2, 2), System.Globalization.NumberStyles.HexNumber);
                             //Инвентарный номер/Единый идентификатор
                             var id = HexToString(dmData.Substring(6, 32)).TrimEnd('\0').TrimEnd(' ');
                             //Сигла страны издательства
