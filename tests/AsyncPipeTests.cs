@@ -1,5 +1,5 @@
 using System;
-using System.Threading.Tasks;
+using System.Threading;
 using AsyncData;
 using Xunit;
 
@@ -26,12 +26,14 @@ namespace MileVan.Tests
         public void PopWaitsForAPush()
         {
             var pipe = new AsyncPipe<string>();
-            var pop = Task.Run(() => pipe.Pop());
+            string popped = null;
+            var reader = new Thread(() => popped = pipe.Pop()) { IsBackground = true };
+            reader.Start();
 
-            Assert.False(pop.Wait(200));
+            Assert.False(reader.Join(200));
             pipe.Push("tag");
-            Assert.True(pop.Wait(TimeSpan.FromSeconds(10)));
-            Assert.Equal("tag", pop.Result);
+            Assert.True(reader.Join(TimeSpan.FromSeconds(10)));
+            Assert.Equal("tag", popped);
         }
 
         [Fact]
