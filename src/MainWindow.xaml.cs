@@ -490,7 +490,11 @@ namespace Inventory
 		{
 			Dispatcher.BeginInvoke((Action)(() =>
 			{
-				storage.SetTagNameByTag(el, false);
+				// The server brings only the title and place; the row keeps the EAS state and flags
+				// that the read and the reader's events gave it.
+				var row = ReadedTags.FirstOrDefault(x => string.Equals(x.Id, el.Id, StringComparison.OrdinalIgnoreCase)) ?? el;
+				storage.SetTagNameByTag(new TagInfo { Sn = el.Sn, Dm = el.Dm, IsDmUsed = el.IsDmUsed, Name = el.RealName, Place = el.Place,
+					Eas = row.Eas, EasWasChanged = row.EasWasChanged, DmWasChanged = row.DmWasChanged }, false);
 				UnknownTagsCount = ReadedTags.Count(x => x.RealName.Equals("Неизвестная книга"));
 				RefreshRowStyles(ReadedTags, TagsToFind, TagsToOrder);
 			}));
