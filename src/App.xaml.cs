@@ -1,4 +1,4 @@
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Windows;
 using Inventory.Db.ThreadWorker;
 using Inventory.Settings;
@@ -26,7 +26,10 @@ namespace Inventory
         /// </summary>
         public static string CurrentPlace = "";
 
-        public static Dictionary<string, string> SnDms = new Dictionary<string, string>();
+        /// <summary>
+        /// Read by the poll thread while the UI thread adds to it.
+        /// </summary>
+        public static ConcurrentDictionary<string, string> SnDms = new ConcurrentDictionary<string, string>();
 
         private void Application_Startup(object sender, StartupEventArgs e)
         {

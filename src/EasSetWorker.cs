@@ -92,9 +92,9 @@ namespace Inventory
                 }
                 else
                 {
-                    // A failed serial number goes back into the pipe and is retried with no limit
-                    // or delay, so a tag that never succeeds is retried for as long as the thread
-                    // runs.
+                    // A failed serial number goes back into the pipe and is retried with no limit,
+                    // 200 ms apart, for as long as the thread runs.
+                    Thread.Sleep(200);
                     EasCommands.Push(command);
                 }
             }

@@ -98,11 +98,14 @@ namespace Inventory
         {
             foreach (var dmCommand in DmWriteCommands)
             {
-                // Failed writes go back into the pipe and are tried again later.
+                // Failed writes go back into the pipe and are tried again 200 ms later.
                 if (WriteDm(dmCommand.Key, dmCommand.Value))
                     OnDmWrited(dmCommand.Key);
                 else
+                {
+                    Thread.Sleep(200);
                     DmWriteCommands.Push(dmCommand);
+                }
             }
         }
     }

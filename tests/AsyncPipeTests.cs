@@ -46,5 +46,17 @@ namespace MileVan.Tests
 
             Assert.Equal(new[] { "b", "c" }, pipe.TryPopAll());
         }
+
+        [Fact]
+        public void ClearedProcessablePipeHasNothingToWaitFor()
+        {
+            var pipe = new AsyncProcessablePipe<string>();
+            pipe.Push("a");
+            pipe.Clear();
+
+            var waiter = new Thread(pipe.WaitForProcessed) { IsBackground = true };
+            waiter.Start();
+            Assert.True(waiter.Join(TimeSpan.FromSeconds(10)));
+        }
     }
 }

@@ -10,6 +10,8 @@ namespace MileVan.Tests
         public void CrcIsCcittFalseLowByteFirst()
         {
             Assert.Equal("b129", DmWork.Crc16DMHexGet("123456789"));
+            // A record's bytes above 127 (type byte 0x81, set count 200) count as one byte each.
+            Assert.Equal("2a4f", DmWork.Crc16DMHexGet("\u0081\u00C8\u0001"));
         }
 
         [Fact]

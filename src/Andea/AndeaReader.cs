@@ -316,11 +316,10 @@ namespace Inventory.Andea
             lock (App.readerLocker)
             {
                 int Ret = rfidlib_aip_iso15693.ISO15693_ReadMultiBlocks(hreader, tagHandle, (byte)0, 0u, blockCount, ref blockSize, blockData, blockDataSize, ref actReadCount);
-                // On failure the tag handle is left connected.
+                // The tag is disconnected whether or not the read succeeded.
+                rfidlib_reader.RDR_TagDisconnect(hreader, tagHandle);
                 if (Ret != 0)
                     return string.Empty;
-
-                rfidlib_reader.RDR_TagDisconnect(hreader, tagHandle);
             }
             return BitConverter.ToString(blockData, 0, (int)actReadCount).Replace("-", string.Empty);
         }
@@ -349,7 +348,8 @@ namespace Inventory.Andea
             bytes.AddRange(Encoding.Default.GetBytes(dmData.Country.PadRight(2, '\0')));
             bytes.AddRange(Encoding.Default.GetBytes(dmData.Isil.PadRight(11, '\0')));
 
-            var crc = DmWork.Crc16DMHexGet(Encoding.Default.GetString(bytes.ToArray()));
+            // Latin-1 turns each byte into the char of the same code, as DMParse hands them on.
+            var crc = DmWork.Crc16DMHexGet(Encoding.GetEncoding(28591).GetString(bytes.ToArray()));
             // The CRC is placed at bytes 19-20, low byte first, giving the layout that DMParse
             // checks.
             bytes.InsertRange(19, Enumerable.Range(0, crc.Length).Where(x => x % 2 == 0).Select(x => Convert.ToByte(crc.Substring(x, 2), 16)).ToArray());
@@ -359,7 +359,9 @@ namespace Inventory.Andea
             byte[] data = bytes.ToArray();
             lock (App.readerLocker)
             {
-                return (rfidlib_aip_iso15693.ISO15693_WriteMultipleBlocks(hreader, tagHandle, 0, 9, data, (uint)data.Length) == 0);
+                var written = rfidlib_aip_iso15693.ISO15693_WriteMultipleBlocks(hreader, tagHandle, 0, 9, data, (uint)data.Length) == 0;
+                rfidlib_reader.RDR_TagDisconnect(hreader, tagHandle);
+                return written;
             }
         }
         #endregion

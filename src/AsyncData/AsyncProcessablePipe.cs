@@ -85,6 +85,9 @@ namespace AsyncData
                 {
                     Data.Clear();
                     SetNoData();
+                    // The dropped items were never taken, so with nothing taken there is no work
+                    // left to wait for.
+                    if (waitProcessItems == 0) DataProcessed.Set();
                 } 
             }
         }

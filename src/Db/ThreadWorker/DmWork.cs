@@ -147,8 +147,8 @@ namespace Inventory.Db.ThreadWorker
         {
             // Инициализация crc16
             int crc16 = aInit;
-            // Кодируем наш массив в байты
-            byte[] convByte = System.Text.Encoding.Default.GetBytes(aBuff);
+            // Кодируем наш массив в байты; Latin-1 gives each char 0-255 back as the same byte
+            byte[] convByte = System.Text.Encoding.GetEncoding(28591).GetBytes(aBuff);
             // Побитовая операция
             for (int iLen = 0; iLen < aBuff.Length; iLen++)
             {

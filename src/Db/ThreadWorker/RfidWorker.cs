@@ -1,5 +1,6 @@
 using Inventory.Converters;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading;
 
@@ -122,15 +123,15 @@ namespace Inventory.Db.ThreadWorker
 
         /// <summary>
         /// The sended sets stop a tag from being queued more than once per session. Stop clears
-        /// them.
+        /// them. These sets are keyed maps shared by the poll, DM, EAS and UI threads.
         /// </summary>
-        HashSet<string> sendedEas = new HashSet<string>();
-        HashSet<string> sendedDm = new HashSet<string>();
-        HashSet<string> readedEasTags = new HashSet<string>();
+        ConcurrentDictionary<string, bool> sendedEas = new ConcurrentDictionary<string, bool>();
+        ConcurrentDictionary<string, bool> sendedDm = new ConcurrentDictionary<string, bool>();
+        ConcurrentDictionary<string, bool> readedEasTags = new ConcurrentDictionary<string, bool>();
 
-        HashSet<string> successedEasSettedTags = new HashSet<string>();
-        HashSet<string> successedDmWritedTags = new HashSet<string>();
-        Dictionary<string, DateTime> tagsWithReadDate = new Dictionary<string, DateTime>();
+        ConcurrentDictionary<string, bool> successedEasSettedTags = new ConcurrentDictionary<string, bool>();
+        ConcurrentDictionary<string, bool> successedDmWritedTags = new ConcurrentDictionary<string, bool>();
+        ConcurrentDictionary<string, DateTime> tagsWithReadDate = new ConcurrentDictionary<string, DateTime>();
 
         /// <summary>
         /// Clears the per-session results so the next pass rewrites, re-arms and re-reads every tag
@@ -172,8 +173,7 @@ namespace Inventory.Db.ThreadWorker
         /// </summary>
         void GetSns()
         {
-            // Errors here are swallowed, so isError in RfidWorks is never set by a reader failure
-            // inside GetSns.
+            // A reader failure marks the worker as in error, so IsReaderOpened reports it.
             try
             {
                 var tags = App.Reader.GetTags();
@@ -184,7 +184,7 @@ namespace Inventory.Db.ThreadWorker
                     TagStore.OnAdd(tagInfo);
                 }
             }
-            catch (Exception) { }
+            catch (Exception) { isError = true; }
         }
 
         /// <summary>
@@ -195,7 +195,8 @@ namespace Inventory.Db.ThreadWorker
             // The longer pause leaves reader time for the EAS writes, which share the same reader
             // lock.
             var readTimeout = App.Config.CheckEas ? 500 : 200;
-            while (isStarted)
+            // A thread that a quick Stop and Start has replaced ends here too.
+            while (isStarted && rfidThread == Thread.CurrentThread)
             {
                 try
                 {
@@ -216,7 +217,7 @@ namespace Inventory.Db.ThreadWorker
             // field.
             tagsWithReadDate[tag] = DateTime.Now;
             //Если считываем ЭРК, то пробуем считать Eas
-            if (App.Config.ReadEas && !readedEasTags.Contains(tag))
+            if (App.Config.ReadEas && !readedEasTags.ContainsKey(tag))
             {
                 bool? readEas = false;
                 eas = null;
@@ -228,13 +229,13 @@ namespace Inventory.Db.ThreadWorker
                     if (readEas != null) break;
                 }
                 if (readEas != null) eas = readEas;
-                readedEasTags.Add(tag);
+                readedEasTags[tag] = true;
             }
             //Если обрабатываем ЭРК, то включаем Eas
-            if (App.Config.CheckEas && !sendedEas.Contains(tag))
+            if (App.Config.CheckEas && !sendedEas.ContainsKey(tag))
             {
                 EasSetCommands.Push(tag);
-                sendedEas.Add(tag);
+                sendedEas[tag] = true;
             }
             //Если не используется ДМ
             if (App.Config.DmMode == DmMode.Sn)
@@ -244,7 +245,7 @@ namespace Inventory.Db.ThreadWorker
             {
                 // The stored record is reused only when no rewrite is pending; otherwise the tag
                 // is read again.
-                if (!App.Config.WriteDm || successedDmWritedTags.Contains(tag))
+                if (!App.Config.WriteDm || successedDmWritedTags.ContainsKey(tag))
                     return new TagInfo 
                     { 
                         Sn = tag, 
@@ -266,10 +267,10 @@ namespace Inventory.Db.ThreadWorker
             }
             // A tag whose identifier already belongs to a different serial number is skipped, so
             // one identifier is never counted twice.
-            if (App.SnDms.ContainsValue(dm.Id) && !App.SnDms.ContainsKey(tag)) return null;
+            if (App.SnDms.Values.Contains(dm.Id) && !App.SnDms.ContainsKey(tag)) return null;
             bool successWrite = true;
             //Если нужно перезаписывать ДМ на новый
-            if (App.Config.WriteDm && !sendedDm.Contains(tag))
+            if (App.Config.WriteDm && !sendedDm.ContainsKey(tag))
             {
                 var newDm = DmWork.SetValuesToWrite(dm);
                 successWrite = (newDm != null);
@@ -278,11 +279,11 @@ namespace Inventory.Db.ThreadWorker
                 if (newDm != null && !dm.Equals(newDm))
                 {
                     DmWriteCommands.Push(new KeyValuePair<string, Dm>(tag, newDm));
-                    sendedDm.Add(tag);
+                    sendedDm[tag] = true;
                 }
                 else
                 {
-                    successedDmWritedTags.Add(tag);
+                    successedDmWritedTags[tag] = true;
                 }
             }
             //Если записан документ в статусе, нужном для инвентаризации, то записываем считанное в список считанных
@@ -316,18 +317,19 @@ namespace Inventory.Db.ThreadWorker
             foreach (var cmd in DmWriteCommands)
             {
                 // Commands queued before a tag succeeded are skipped once it is marked written.
-                if (!successedDmWritedTags.Contains(cmd.Key))
+                if (!successedDmWritedTags.ContainsKey(cmd.Key))
                 {
                     var ok = WriteDm(cmd.Key, cmd.Value);
                     if (ok)
                     {
                         OnDmWrited(cmd.Key);
-                        successedDmWritedTags.Add(cmd.Key);
+                        successedDmWritedTags[cmd.Key] = true;
                     }
                     else
                     {
                         // A failed write is requeued with no limit, so an unreachable tag is
-                        // retried for as long as the thread runs.
+                        // retried 200 ms apart for as long as the thread runs.
+                        Thread.Sleep(200);
                         DmWriteCommands.Push(cmd);
                     }
                 }
@@ -348,21 +350,23 @@ namespace Inventory.Db.ThreadWorker
         {
             foreach (var tag in EasSetCommands)
             {
-                if (!successedEasSettedTags.Contains(tag))
+                if (!successedEasSettedTags.ContainsKey(tag))
                 {
                     // A tag not seen for more than 10 seconds is requeued rather than written, and
                     // waits until it is read again.
                     if ((DateTime.Now - tagsWithReadDate[tag]).TotalSeconds > 10)
                     {
+                        Thread.Sleep(200);
                         EasSetCommands.Push(tag);
                     }
                     else if (App.Reader.SetEas(tag))
                     {
                         OnEasSetted(tag);
-                        successedEasSettedTags.Add(tag);
+                        successedEasSettedTags[tag] = true;
                     }
                     else
                     {
+                        Thread.Sleep(200);
                         EasSetCommands.Push(tag);
                     }
                 }
