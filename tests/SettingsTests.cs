@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
+using System.Threading;
 using Inventory;
 using Inventory.Settings;
 using Xunit;
@@ -97,6 +99,24 @@ namespace MileVan.Tests
             Assert.True(config.OneOpenMode);
             Assert.Equal(0, config.AfiOffValue);
             Assert.Equal("", config.Delimiter);
+        }
+
+        [Fact]
+        public void DoubleReadsBackOnADecimalCommaLocale()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("ru-RU");
+            try
+            {
+                var holder = new SettingsHolder(msg => { }, new FileSettings("settings.xml"));
+                holder.Set("Value", 0.5);
+
+                Assert.Equal(0.5, holder.Get("Value", 0.0));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
     }
 }

@@ -55,10 +55,11 @@ namespace Inventory.Settings
 
                 // FileMode.Create truncates an existing file, so a failure after this point can
                 // leave it partly written.
-                var fs = new System.IO.FileStream(file, System.IO.FileMode.Create);
-                xmlFile = XmlWriter.Create(fs, settings);
-                xmlDoc.Save(xmlFile);
-                fs.Close();
+                using (var fs = new System.IO.FileStream(file, System.IO.FileMode.Create))
+                {
+                    xmlFile = XmlWriter.Create(fs, settings);
+                    xmlDoc.Save(xmlFile);
+                }
 
                 settingsholder.OnLog("Settings saved");
 

@@ -48,7 +48,8 @@ namespace Inventory.Settings
         /// </summary>
         public void Set(string name, object value)
         {
-            var val = value.ToString();
+            // Invariant, as Get reads doubles, so 0.5 is stored as "0.5" on any locale.
+            var val = Convert.ToString(value, CultureInfo.InvariantCulture);
             if (Settings.ContainsKey(name))
             {
                 if (val != Settings[name])
@@ -205,8 +206,8 @@ namespace Inventory.Settings
         }
 
         /// <summary>
-        /// Always writes to settings.xml in the working directory, not to the store's file, and
-        /// swallows every error.
+        /// Always writes to settings.xml in the working directory, not to the store's file; an error
+        /// is logged, not thrown.
         /// </summary>
         public void SaveSettingToFile(Dictionary<string, string> values)
         {
@@ -231,13 +232,15 @@ namespace Inventory.Settings
                     IndentChars = "    "
                 };
 
-                var fs = new System.IO.FileStream("settings.xml", System.IO.FileMode.Create);
-                xmlFile = XmlWriter.Create(fs, settings);
-                xmlDoc.Save(xmlFile);
-                fs.Close();
+                using (var fs = new System.IO.FileStream("settings.xml", System.IO.FileMode.Create))
+                {
+                    xmlFile = XmlWriter.Create(fs, settings);
+                    xmlDoc.Save(xmlFile);
+                }
             }
-            catch
+            catch (Exception ex)
             {
+                OnLog("Error: Settings not saved (" + ex.Message + ")");
             }
         }
     }
