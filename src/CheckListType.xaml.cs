@@ -82,9 +82,9 @@ namespace Inventory
                 // Each line is id, title and shelf place split on the configured delimiter;
                 // missing fields become empty strings, e.g. "12;Title" gives place "".
                 var vals = item.Split(new string[] { App.Config.Delimiter }, StringSplitOptions.None);
-                // Split always returns at least one element, so an empty line still adds a book
-                // with an empty id.
-                if(vals.Length > 0)
+                // Split always returns at least one element; a blank line has an empty id and adds
+                // no book.
+                if(vals.Length > 0 && vals[0] != "")
                 {
                     var id = vals[0];
                     var name = vals.Length > 1 ? vals[1] : "";

@@ -468,18 +468,19 @@ namespace Inventory
 					if (_settedEasSns.Contains(tag.Sn))
 					{
 						tag.EasWasChanged = true;
-						EasChangedCount = ReadedTags.Count(x => x.EasWasChanged);
 					}
 					EasToChangeCount++;
 					_tags.Add(tag.Sn);
 				}
-				if (App.Config.WriteDm)
-				{
-					// This recount runs before newTag inserts the current tag.
-					WritedDmCount = ReadedTags.Count(x => x.DmWasChanged);
-				}
 
 				newTag = tag;
+
+				// The recounts run after newTag has inserted the current tag.
+				EasChangedCount = ReadedTags.Count(x => x.EasWasChanged);
+				if (App.Config.WriteDm)
+				{
+					WritedDmCount = ReadedTags.Count(x => x.DmWasChanged);
+				}
 			}));
 
 		}
@@ -567,19 +568,25 @@ namespace Inventory
 		{
 			// The results are saved before the lists below are cleared. The time uses dots because
 			// ':' is not allowed in Windows file names.
-			Save("inv_result_" + $"{DateTime.Now:dd.MM.yyyy HH.mm.ss}" + ".txt", ReadedTags.Select(t => t.Id));
+			var saved = Save("inv_result_" + $"{DateTime.Now:dd.MM.yyyy HH.mm.ss}" + ".txt", ReadedTags.Select(t => t.Id));
 
 			var list = TagsToFind.Select(f => f.Id).Intersect(ReadedTags.Select(t => t.Id)).ToList();
 			// Search and order files are written only when at least one of their Ids was read.
 			if (list.Count > 0)
 			{
-				Save("search_result_" + $"{DateTime.Now:dd.MM.yyyy HH.mm.ss}" + ".txt", list);
+				saved &= Save("search_result_" + $"{DateTime.Now:dd.MM.yyyy HH.mm.ss}" + ".txt", list);
 			}
 
 			var orderedList = TagsToOrder.Select(f => f.Id).Intersect(ReadedTags.Select(t => t.Id)).ToList();
 			if (orderedList.Count > 0)
 			{
-				Save("orders_result_" + $"{DateTime.Now:dd.MM.yyyy HH.mm.ss}" + ".txt", orderedList);
+				saved &= Save("orders_result_" + $"{DateTime.Now:dd.MM.yyyy HH.mm.ss}" + ".txt", orderedList);
+			}
+			// A failed save keeps the inventory and its lists, so "Завершить" can be pressed again.
+			if (!saved)
+			{
+				new Message("Не удалось сохранить результаты в папку Inv").ShowDialog();
+				return;
 			}
 
 			InvState = InventoryState.Stoped;
@@ -723,8 +730,8 @@ namespace Inventory
 		{
 			try
 			{
-				// This writes into Inv under the current directory. Any failure returns false with
-				// no message.
+				// This writes into Inv under the current directory. Any failure returns false, and
+				// the caller tells the user.
 				var saveDir = Path.Combine(Environment.CurrentDirectory, "Inv");
 				if (!Directory.Exists(saveDir))
 				{
@@ -777,6 +784,7 @@ namespace Inventory
 		private void BtnSaveMiddleResult_Click(object sender, EventArgs e)
 		{
 			var res = Save("middle_inv_result_" + $"{DateTime.Now:dd.MM.yyyy HH.mm.ss}" + ".txt", ReadedTags.Select(t => t.Id));
+			if (!res) new Message("Не удалось сохранить результаты в папку Inv").ShowDialog();
 		}
 
 		public event PropertyChangedEventHandler PropertyChanged;

@@ -7,9 +7,9 @@ namespace Inventory.Converters
     {
         public static string GetDescription(this Enum enumObj)
         {
-            // Only the first attribute is used, and it is assumed to be a DescriptionAttribute.
-            var attrs = enumObj.GetType().GetField(enumObj.ToString()).GetCustomAttributes(false);
-            if (attrs.Length == 0)
+            // A value with no named member or no DescriptionAttribute shows as its name or number.
+            var attrs = enumObj.GetType().GetField(enumObj.ToString())?.GetCustomAttributes(typeof(DescriptionAttribute), false);
+            if (attrs == null || attrs.Length == 0)
             {
                 return enumObj.ToString();
             }

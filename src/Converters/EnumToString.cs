@@ -18,7 +18,7 @@ namespace Inventory.Converters
             {
                 return "";
             }
-            // A value with no named member fails in Enum.Parse and throws.
+            // A value with no named member shows as its number.
             return StringToEnum<TypeUsage>(value.ToString()).GetDescription();
         }
 
