@@ -63,16 +63,17 @@ namespace Inventory.Db
             var date = StringParser.GetField(response, "AH");
 
             // A date the current culture cannot parse is tried once more as eight digits, e.g.
-            // "20240115".
-            if (date != string.Empty && !DateTime.TryParse(date,out DueDate))
-                if (date.Length == 8)
+            // "20240115"; one that parses neither way keeps the placeholder.
+            if (date != string.Empty && DateTime.TryParse(date, out var dueDate))
+                DueDate = dueDate;
+            else if (date.Length == 8)
+            {
+                try
                 {
-                    try
-                    {
-                        DueDate = DateTime.ParseExact(date, "yyyyMMdd", null);
-                    }
-                    catch { }
+                    DueDate = DateTime.ParseExact(date, "yyyyMMdd", null);
                 }
+                catch { }
+            }
 
 
 

@@ -101,8 +101,8 @@ namespace Inventory.Db
             try
             {
                 if (socket == null) return;
-                if (socket.Connected)
-                    socket.Close();
+                // A socket that never connected is closed too, so a failed Connect leaks no handle.
+                socket.Close();
                 socket = null;
             }
             catch

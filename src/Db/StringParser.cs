@@ -25,7 +25,7 @@ namespace Inventory.Db
             var rest = data.Substring(index);
 
             if (fieldLen > 0)
-                endOfword = index + fieldLen;
+                endOfword = rest.Length >= fieldLen ? fieldLen : -1;
             else
                 endOfword = rest.IndexOf('|');
             if (endOfword >= 0)
