@@ -54,13 +54,10 @@ namespace Inventory.Andea
             {
                 try
                 {
-                    Byte[] Data;
-                    int Length;
-                    Data = new Byte[16];
-                    Length = Data.Length;
+                    var data = new byte[16];
                     lock (App.readerLocker)
                     {
-                        return rfidlib_reader.RDR_ConfigBlockRead(hreader, 1, Data, (uint)Length) == 0;
+                        return rfidlib_reader.RDR_ConfigBlockRead(hreader, 1, data, (uint)data.Length) == 0;
                     }
                 }
                 catch
@@ -192,8 +189,7 @@ namespace Inventory.Andea
         /// <returns></returns>
         public bool? GetEas(string sn)
         {
-            UIntPtr tagHandle = UIntPtr.Zero;
-            tagHandle = ConnectTag(sn);
+            UIntPtr tagHandle = ConnectTag(sn);
             if (tagHandle == UIntPtr.Zero)
                 return null;
             int returnValue = 0;
@@ -290,7 +286,7 @@ namespace Inventory.Andea
         /// <returns></returns>
         public static int GetHexVal(char hex)
         {
-            int val = (int)hex;
+            int val = hex;
             // Maps '0'-'9', 'A'-'F' and 'a'-'f'; any other character gives a wrong value.
             return val - (val < 58 ? 48 : (val < 97 ? 55 : 87));
         }

@@ -12,7 +12,7 @@ namespace Inventory.Converters
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // Throws if the value is not an InventoryState.
-            return ((InventoryState)value == TrueState) ? true : false;
+            return (InventoryState)value == TrueState;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -249,10 +249,7 @@ namespace Inventory.Db
             {
                 if (tags.ContainsKey(sn))
                 {
-                    var t = tags[sn];
-                    tags[sn] = t;
-
-                    return t;
+                    return tags[sn];
                 }
 
                 tags[sn] = new TagInfo
@@ -275,7 +272,6 @@ namespace Inventory.Db
                 var t = tags[sn];
                 t.Dm = dm;
                 t.IsDmUsed = true;
-                tags[sn] = t;
                 return t;
             }
         }

@@ -34,7 +34,7 @@ namespace Inventory.Db
         {
             if (response.Length < 11
                 || response.Substring(0, 2) != AnswerId
-                || CheckSum.IsCheckSumCorrect(response) != true)
+                || !CheckSum.IsCheckSumCorrect(response))
                 return false;
 
             IsOnline = (response[2] == 'Y');

@@ -170,7 +170,7 @@ namespace Inventory.Db.ThreadWorker
                 }
             }
             // Вернуть 16битное значение
-            return crc16 &= 0xffff;
+            return crc16 & 0xffff;
         }
 
         /// <summary>
@@ -184,10 +184,9 @@ namespace Inventory.Db.ThreadWorker
             // 4129 = 0x1021 and 65535 = 0xFFFF, the CRC-16 polynomial and the start value.
             int aPoly = 4129;
             int aInit = 65535;
-            string res = "";
             // Padding to 4 digits keeps the byte swap below valid for small CRCs, for example
             // 0x0A3 becomes "00a3".
-            res = Convert.ToString(Crc16Get(data, aPoly, aInit), 16).PadLeft(4, '0');//Значащие байты для получения сути
+            var res = Convert.ToString(Crc16Get(data, aPoly, aInit), 16).PadLeft(4, '0');//Значащие байты для получения сути
 
             // The result is returned low byte first, so CRC 0x1234 gives "3412", which matches how
             // the CRC is stored on the chip.

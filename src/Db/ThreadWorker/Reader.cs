@@ -43,7 +43,7 @@ namespace Inventory.Db.ThreadWorker
 
         #endregion
 
-        #region Interface Impementation
+        #region Interface Implementation
 
         /// <summary>
         /// In one-open mode the device's open flag is checked; otherwise the reader's online state
