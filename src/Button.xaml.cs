@@ -113,39 +113,39 @@ namespace Inventory
         /// </summary>
         private void BeginBrushAnimation(Brush brdFrom, Brush brdTo, Brush txtFrom, Brush txtTo, Duration duration)
         {
-            BrushAnimation mouseDownAnimation = new BrushAnimation()
+            BrushAnimation backgroundAnimation = new BrushAnimation()
             {
                 From = brdFrom,
                 To = brdTo,
                 Duration = duration
             };
 
-            Storyboard.SetTarget(mouseDownAnimation, brd);
-            Storyboard.SetTargetProperty(mouseDownAnimation, new PropertyPath("Background"));
+            Storyboard.SetTarget(backgroundAnimation, brd);
+            Storyboard.SetTargetProperty(backgroundAnimation, new PropertyPath("Background"));
 
-            BrushAnimation textFromAnimation = new BrushAnimation()
+            BrushAnimation textAnimation = new BrushAnimation()
             {
                 From = txtFrom,
                 To = txtTo,
                 Duration = duration
             };
-            Storyboard.SetTarget(textFromAnimation, text);
-            Storyboard.SetTargetProperty(textFromAnimation, new PropertyPath("Foreground"));
+            Storyboard.SetTarget(textAnimation, text);
+            Storyboard.SetTargetProperty(textAnimation, new PropertyPath("Foreground"));
 
-            BrushAnimation mouseUpAnimation = new BrushAnimation()
+            BrushAnimation borderAnimation = new BrushAnimation()
             {
                 From = brdTo,
                 To = brdFrom,
                 Duration = duration
             };
-            Storyboard.SetTarget(mouseUpAnimation, brd);
+            Storyboard.SetTarget(borderAnimation, brd);
             // The border brush runs the reverse way of the background.
-            Storyboard.SetTargetProperty(mouseUpAnimation, new PropertyPath("BorderBrush"));
+            Storyboard.SetTargetProperty(borderAnimation, new PropertyPath("BorderBrush"));
 
             Storyboard storyboard = new Storyboard();
-            storyboard.Children.Add(mouseDownAnimation);
-            storyboard.Children.Add(textFromAnimation);
-            storyboard.Children.Add(mouseUpAnimation);
+            storyboard.Children.Add(backgroundAnimation);
+            storyboard.Children.Add(textAnimation);
+            storyboard.Children.Add(borderAnimation);
             storyboard.Begin();
         }
 

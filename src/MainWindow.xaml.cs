@@ -462,15 +462,15 @@ namespace Inventory
 
 				if (App.Config.CheckEas && tag.Eas == false)
 				{
-					// _tags makes each Sn count only once towards EasToChangeCount.
-					if (_tags.Any(x => x == tag.Sn)) return;
+					// _easToChangeSns makes each Sn count only once towards EasToChangeCount.
+					if (_easToChangeSns.Any(x => x == tag.Sn)) return;
 
 					if (_settedEasSns.Contains(tag.Sn))
 					{
 						tag.EasWasChanged = true;
 					}
 					EasToChangeCount++;
-					_tags.Add(tag.Sn);
+					_easToChangeSns.Add(tag.Sn);
 				}
 
 				newTag = tag;
@@ -485,7 +485,7 @@ namespace Inventory
 
 		}
 
-		List<string> _tags = new List<string>();
+		List<string> _easToChangeSns = new List<string>();
 
 		private void Tagstore_Updated(TagInfo el)
 		{
@@ -600,7 +600,7 @@ namespace Inventory
 
 			ReadedTags.Clear(); NotDmTags.Clear(); BadDmCount = 0; WritedDmCount = 0;
 
-			storage.Clear(); _tags.Clear(); tryCnt = 0;
+			storage.Clear(); _easToChangeSns.Clear(); tryCnt = 0;
 			// Storage is emptied and then refilled from the loaded books, so their names survive
 			// into the next inventory. Books itself is kept.
 			foreach (var b in Books)

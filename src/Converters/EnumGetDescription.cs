@@ -13,8 +13,8 @@ namespace Inventory.Converters
             {
                 return enumObj.ToString();
             }
-            var test = attrs[0] as DescriptionAttribute;
-            return test.Description;
+            var attribute = attrs[0] as DescriptionAttribute;
+            return attribute.Description;
         }
     }
 }
